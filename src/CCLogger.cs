@@ -263,6 +263,30 @@ namespace BradaLia
 		[DllImport("ke4libcclog.dll", CallingConvention = CallingConvention.StdCall)]
 		public static extern byte CCgIsLoggable(IntPtr logger, int level);
 
+		/// <summary>
+		/// Logs a plain text message, whatever the logger's level.
+		/// </summary>
+		[DllImport("ke4libcclog.dll", CallingConvention = CallingConvention.StdCall)]
+		public static extern void CCgLogText(IntPtr logger, string msg, IntPtr props);
+
+		/// <summary>
+		/// Logs a trace message with its source file, function and line.
+		/// </summary>
+		[DllImport("ke4libcclog.dll", CallingConvention = CallingConvention.StdCall)]
+		public static extern void CCgLogDebugMin(IntPtr logger, string srcFile, string srcFunction, int srcLine, string msg, IntPtr props);
+
+		/// <summary>
+		/// Log a message from a catalog's message set and key; msg is the default text.
+		/// </summary>
+		[DllImport("ke4libcclog.dll", CallingConvention = CallingConvention.StdCall)]
+		public static extern void CCgLogWarn(IntPtr logger, string catalog, int msgSet, int msgKey, string msg, IntPtr props);
+
+		[DllImport("ke4libcclog.dll", CallingConvention = CallingConvention.StdCall)]
+		public static extern void CCgLogError(IntPtr logger, string catalog, int msgSet, int msgKey, string msg, IntPtr props);
+
+		[DllImport("ke4libcclog.dll", CallingConvention = CallingConvention.StdCall)]
+		public static extern void CCgLogFatal(IntPtr logger, string catalog, int msgSet, int msgKey, string msg, IntPtr props);
+
 
 
 		// Logger type definitions
