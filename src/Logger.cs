@@ -141,7 +141,7 @@ namespace BradaLia
 				return;
 			}
 
-			string[] fileEntries = Directory.GetFiles(agentBinDir + "\\logs", "ke6_provider*");
+			string[] fileEntries = Directory.GetFiles(agentBinDir + "\\logs", "ke4_provider*");
 			TimeSpan fileTime;
 			DateTime lastWrite;
 			for (int i=0; i<fileEntries.Length; i++)

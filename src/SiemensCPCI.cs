@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics;
 using System.Reflection;
@@ -156,6 +157,31 @@ namespace BradaLia
 		[DllImport("ke4cpcidll.dll")] private static extern int cpdll_SendSubnodeEventError(int rc, string handle, string subnode);
 		[DllImport("ke4cpcidll.dll")] private static extern int cpdll_SendTaskRC(int rc, string id);
 		[DllImport("ke4cpcidll.dll")] private static extern void cpdll_FreeRequest(IntPtr req);
+
+		// Every attribute group that the provider registers, by its handle. The same table finds the
+		// group of a request's handle.
+		private static readonly Dictionary<int, string> attrGroups = new Dictionary<int, string> {
+			{ AHU_DISCOVERY_HANDLE, AHUDiscovery }, { AHU_SUMMARY_HANDLE, AHUSummary }, { AHU_DIGITAL_DEVICE_HANDLE, AHUDigital },
+			{ AHU_ANALOG_DEVICE_HANDLE, AHUAnalog }, { AHU_REPORTING_HANDLE, AHUReporting },
+			{ CHILLER_PLANT_DISCOVERY_HANDLE, ChillerPlantDiscovery }, { CHILLER_PLANT_SUMMARY_HANDLE, ChillerPlantSummary },
+			{ CHILLER_PLANT_DIGITAL_DEVICE_HANDLE, ChillerPlantDigital }, { CHILLER_PLANT_ANALOG_DEVICE_HANDLE, ChillerPlantAnalog },
+			{ CHILLER_DISCOVERY_HANDLE, ChillerDiscovery }, { CHILLER_SUMMARY_HANDLE, ChillerSummary }, { CHILLER_DIGITAL_DEVICE_HANDLE, ChillerDigital },
+			{ CHILLER_ANALOG_DEVICE_HANDLE, ChillerAnalog }, { CHILLER_REPORTING_HANDLE, ChillerReporting },
+			{ CRAC_DISCOVERY_HANDLE, CRACDiscovery }, { CRAC_SUMMARY_HANDLE, CRACSummary }, { CRAC_DIGITAL_DEVICE_HANDLE, CRACDigital },
+			{ CRAC_ANALOG_DEVICE_HANDLE, CRACAnalog }, { CRAC_REPORTING_HANDLE, CRACReporting },
+			{ GEN_DISCOVERY_HANDLE, GENDiscovery }, { GEN_SUMMARY_HANDLE, GENSummary }, { GEN_DIGITAL_DEVICE_HANDLE, GENDigital },
+			{ GEN_ANALOG_DEVICE_HANDLE, GENAnalog },
+			{ METER_DISCOVERY_HANDLE, MeterDiscovery }, { METER_SUMMARY_HANDLE, MeterSummary }, { METER_DIGITAL_DEVICE_HANDLE, MeterDigital },
+			{ METER_ANALOG_DEVICE_HANDLE, MeterAnalog }, { METER_REPORTING_HANDLE, MeterReporting },
+			{ OTHER_DISCOVERY_HANDLE, OtherDiscovery }, { OTHER_DIGITAL_DEVICE_HANDLE, OtherDigital }, { OTHER_ANALOG_DEVICE_HANDLE, OtherAnalog },
+			{ PDU_DISCOVERY_HANDLE, PDUDiscovery }, { PDU_SUMMARY_HANDLE, PDUSummary }, { PDU_DIGITAL_DEVICE_HANDLE, PDUDigital },
+			{ PDU_ANALOG_DEVICE_HANDLE, PDUAnalog }, { PDU_PANEL_HANDLE, PDUPanel }, { PDU_BCM_HANDLE, PDUBCM },
+			{ PDU_REPORTING_HANDLE, PDUReporting }, { PDU_PANEL_REPORTING_HANDLE, PDUPanelReporting }, { PDU_BCM_REPORTING_HANDLE, PDUBCMReporting },
+			{ SENSOR_DISCOVERY_HANDLE, SensorDiscovery }, { SENSOR_SUMMARY_HANDLE, SensorSummary }, { SENSOR_DIGITAL_DEVICE_HANDLE, SensorDigital },
+			{ SENSOR_ANALOG_DEVICE_HANDLE, SensorAnalog },
+			{ UPS_DISCOVERY_HANDLE, UPSDiscovery }, { UPS_SUMMARY_HANDLE, UPSSummary }, { UPS_DIGITAL_DEVICE_HANDLE, UPSDigital },
+			{ UPS_ANALOG_DEVICE_HANDLE, UPSAnalog }, { UPS_REPORTING_HANDLE, UPSReporting },
+		};
 
 		private static bool bStop = false;
 		private static DateTime lastRequestEndTime = DateTime.MinValue;
@@ -341,6 +367,71 @@ namespace BradaLia
 
 			Logger.LogEntry(2000, filename, "ParentProcessAlive", "Exit w/ return code=<" + retCode + ">");
 			return retCode;
+		}
+
+		/// <summary>
+		/// The agent starts the provider with its port as the first argument. The provider registers
+		/// its attribute groups and answers requests until the agent shuts it down or goes away.
+		/// </summary>
+		unsafe public static int Main(string[] args)
+		{
+			Logger.LogInit("cpci");
+			Logger.LogEntry(3000, filename, "Main", "Entry");
+			AppDomain.CurrentDomain.AssemblyResolve += currentDomain_AssemblyResolve;
+			Utils.Init();
+			Logger.DeleteOldLogFiles(Environment.GetEnvironmentVariable("AGENT_BIN_DIR"));
+
+			if (args.Length > 0)
+				cpdll_setPort(int.Parse(args[0]));
+			int rc = cpdll_OpenConnection();
+			if (rc != CP_OK)
+			{
+				Logger.LogEntry(7000, filename, "Main", "cpdll_OpenConnection failed with return code=<" + rc + ">");
+				return rc;
+			}
+
+			foreach (KeyValuePair<int, string> group in attrGroups)
+			{
+				rc = cpdll_RegisterAttrGroup(group.Value, 1, (void*)group.Key);
+				if (rc != CP_OK) Logger.LogEntry(6000, filename, "Main", "cpdll_RegisterAttrGroup(" + group.Value + ") failed with return code=<" + rc + ">");
+			}
+			cpdll_RegistrationComplete();
+
+			while (true)
+			{
+				IntPtr reqPtr;
+				rc = cpdll_WaitForRequest(&reqPtr);
+				if (rc != CP_OK)
+				{
+					Logger.LogEntry(6000, filename, "Main", "cpdll_WaitForRequest failed with return code=<" + rc + ">");
+					if (ParentProcessAlive()) continue;
+					break;
+				}
+				Request req = (Request)Marshal.PtrToStructure(reqPtr, typeof(Request));
+				cpdll_FreeRequest(reqPtr);
+				Logger.LogEntry(3000, filename, "Main", "Request reqType=<" + req.reqType + "> id=<" + req.id + ">");
+				if (req.reqType == CP_SHUTDOWN)
+					break;
+				switch (req.reqType)
+				{
+					case CP_COLLECTDATA:
+						SiemensSoapClient.CacheRefresh();
+						CollectAndSendData(attrGroups[(int)req.handle], req.subnode, req.id);
+						break;
+					case CP_TASKREQUEST:
+						Logger.ToggleLoggingLevel(req.action);
+						cpdll_SendTaskRC(CP_OK, req.id);
+						break;
+					case CP_REQUESTSTARTED:
+					case CP_REQUESTSTOPPED:
+						Logger.LogEntry(4000, filename, "Main", "Request started/stopped: reqType=<" + req.reqType + "> requestStartedID=<" + req.requestStartedID + ">");
+						break;
+				}
+			}
+
+			CloseCPCIConnection();
+			Logger.LogEntry(3000, filename, "Main", "Exit");
+			return 0;
 		}
 
 		public static void CloseCPCIConnection()
