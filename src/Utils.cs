@@ -177,8 +177,8 @@ namespace BradaLia {
             rows = DeviceRows( attrgrp.Substring( 0, attrgrp.Length - "_Analog_Devices".Length ), "analog", node );
          else if ( attrgrp.EndsWith( "_Digital_Devices" ) )
             rows = DeviceRows( attrgrp.Substring( 0, attrgrp.Length - "_Digital_Devices".Length ), "digital", node );
-         // GetAttributeGroupSize logs an error for a group it does not know
-         else if ( SiemensAttrGrp.GetAttributeGroupSize( attrgrp ) != -1 )
+         // a group it does not know has no points: GetAttributeGroupSize logs the error
+         else
             rows = TableRows( attrgrp, node );
 
          String[] values = rows.ConvertAll( r => String.Join( GetoutputSeparatorChar().ToString(), r ) ).ToArray();
