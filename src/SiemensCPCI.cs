@@ -221,7 +221,7 @@ namespace BradaLia
 			if (lastRequestEndTime != DateTime.MinValue)
 				idleTime = requestStartTime - lastRequestEndTime;
 			// Performance Monitoring Start
-			if (attrgrp.EndsWith("_nodes") == false && idleTime.Seconds > 1) // 1 second -> would probably be sufficient
+			if (attrgrp.EndsWith("_nodes") == false && idleTime.TotalSeconds > 1) // 1 second -> would probably be sufficient
 			{
 				// This starts a new measured cycle. Later requests add their own duration to this
 				// total.
