@@ -8,7 +8,7 @@ namespace BradaLia
 {
 	public class Logger
 	{
-		private const string itmhomeDefault = "C:\\ibm\\itm\\tmaitm6";
+		public const string itmhomeDefault = "C:\\ibm\\itm\\tmaitm6";
 
 		// Logger.cs will log to Bradalia log.  LogFileBase will be part of the name of the log file.
 		private static string LoggerPropertyFile = "\\ke4_provider.properties";

@@ -379,7 +379,7 @@ namespace BradaLia
 			Logger.LogEntry(3000, filename, "Main", "Entry");
 			AppDomain.CurrentDomain.AssemblyResolve += currentDomain_AssemblyResolve;
 			Utils.Init();
-			Logger.DeleteOldLogFiles(Environment.GetEnvironmentVariable("AGENT_BIN_DIR"));
+			Logger.DeleteOldLogFiles(Environment.GetEnvironmentVariable("AGENT_BIN_DIR") ?? Logger.itmhomeDefault);
 
 			if (args.Length > 0)
 				cpdll_setPort(int.Parse(args[0]));
