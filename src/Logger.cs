@@ -89,7 +89,7 @@ namespace BradaLia
 			IntPtr fileHandler = CCLogger.CCgGetObject("BradaLiaFileHandler", "ccg_filehandler");
 			CCLogger.CCgSetObjProp(fileHandler, "fileName", logFile);
 
-			CCLogger.CCgLogText(messageLogger.Logger, "APOGEE agent data provider started", (IntPtr)0);
+			CCLogger.CCgLogText(messageLogger.Logger, "APOGEE agent data provider started", IntPtr.Zero);
 		}
 
 		/// <summary>
@@ -108,20 +108,20 @@ namespace BradaLia
 				case 4000: // param messages
 					if (CCLogger.CCgIsLoggable(messageLogger.Logger, lvl) == 1)
 					{
-						CCLogger.CCgLogDebugMin(messageLogger.Logger, filename, methodname, 0, msg, (IntPtr)0);
+						CCLogger.CCgLogDebugMin(messageLogger.Logger, filename, methodname, 0, msg, IntPtr.Zero);
 					}
 					break;
 				case 5000: //warnings 
 					if (CCLogger.CCgIsLoggable(messageLogger.Logger, lvl) == 1)
-						CCLogger.CCgLogWarn(messageLogger.Logger, messageLogger.Catalog, 1, 4567, "WARNING: " + msg, (IntPtr)0);
+						CCLogger.CCgLogWarn(messageLogger.Logger, messageLogger.Catalog, 1, 4567, "WARNING: " + msg, IntPtr.Zero);
 					break;
 				case 6000: // error messages
 					if (CCLogger.CCgIsLoggable(messageLogger.Logger, lvl) == 1)
-						CCLogger.CCgLogError(messageLogger.Logger, messageLogger.Catalog, 1, 4567, "ERROR: " + msg, (IntPtr)0);
+						CCLogger.CCgLogError(messageLogger.Logger, messageLogger.Catalog, 1, 4567, "ERROR: " + msg, IntPtr.Zero);
 					break;
 				// Fatal messages bypass the loggable check and are always written.
 				case 7000: // critical error - process will probably fail
-					CCLogger.CCgLogFatal(messageLogger.Logger, messageLogger.Catalog, 1, 4567, "FATAL: " + msg, (IntPtr)0);
+					CCLogger.CCgLogFatal(messageLogger.Logger, messageLogger.Catalog, 1, 4567, "FATAL: " + msg, IntPtr.Zero);
 					break;
 				default:
 					Console.WriteLine("DEBUG: ERROR: lvl=<" + lvl + "> not recognized");

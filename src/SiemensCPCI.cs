@@ -261,8 +261,8 @@ namespace BradaLia
 						}
 						// The row is attached to this request id. Nothing leaves the agent until
 						// SendData is called.
-						rc = (int)cpdll_SetAttributeValues(retValues, retValues.Length, reqid);
-						if(rc != 0) Logger.LogEntry(6000, filename, "CollectAndSendData", "cpdll_SetAttributeValues failed with return code=<" + rc + ">");
+						rc = cpdll_SetAttributeValues(retValues, retValues.Length, reqid);
+						if(rc != CP_OK) Logger.LogEntry(6000, filename, "CollectAndSendData", "cpdll_SetAttributeValues failed with return code=<" + rc + ">");
 						else Logger.LogEntry(1000, filename, "CollectAndSendData", "cpdll_SetAttributeValues returned success.");
 						
 						// The row is counted even when the native call returned a non-zero code,
