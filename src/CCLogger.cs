@@ -507,11 +507,8 @@ namespace BradaLia
         private static IntPtr ccgIntlBindI18MsgEx(IntPtr msg)
         {
             
-           // The returned pointer belongs to the native side; the string made from it is a managed
-           // copy and is not used further.
-           IntPtr t = ccgIntlBindI18Msg(msg);
-           string debug = Marshal.PtrToStringAnsi(t);
-           return t;
+           // The returned pointer belongs to the native side.
+           return ccgIntlBindI18Msg(msg);
 		}
 
 		private nint logger;

@@ -194,9 +194,6 @@ namespace BradaLia
 		unsafe private static void * collectAsynch (void *nothing )
 		{
 			Logger.LogEntry(3000, filename, "collectAsynch", "Entry");
-			string[] eventAttrValue = { "Some Async String", "1", "3", "80" };
-			string[] eventAttrValue2 = { "Another Async String", "2", "4", "30" };
-			string[] eventAttrValue3 = { "a 3rd String", "4", "5", "9" };
 
 			while (!bStop)
 			{
