@@ -131,13 +131,13 @@ namespace BradaLia
 
 		public static void DeleteOldLogFiles(string agentBinDir)
 		{
-			string cat = "DeleteOldLogFiles";
-			Logger.LogEntry(3000, filename, cat, "Entry");
+			string methodName = "DeleteOldLogFiles";
+			Logger.LogEntry(3000, filename, methodName, "Entry");
 
 			// A setting of 0 disables deletion entirely.
 			if ((Utils.GetdeleteOldLogFilesMinutes()) == 0)
 			{
-				Logger.LogEntry(3000, filename, cat,"Exit. No files deleted. deleteOldLogFilesMinutes = 0 indicating not to delete log files");
+				Logger.LogEntry(3000, filename, methodName,"Exit. No files deleted. deleteOldLogFilesMinutes = 0 indicating not to delete log files");
 				return;
 			}
 
@@ -154,7 +154,7 @@ namespace BradaLia
 					// limit is 60.
 					fileTime = new TimeSpan(DateTime.UtcNow.Ticks - lastWrite.Ticks);
 				} catch (Exception e) {
-					Logger.LogEntry(6000, filename, cat, "File.GetLastWriteTime(" + fileEntries[i] + ") failed with " + e);
+					Logger.LogEntry(6000, filename, methodName, "File.GetLastWriteTime(" + fileEntries[i] + ") failed with " + e);
 					// A file whose timestamp cannot be read is skipped and the rest are still
 					// processed.
 					continue;
@@ -168,19 +168,19 @@ namespace BradaLia
 						if (fileEntries[i].IndexOf(Utils.GetinstanceName()) != -1)
 						{
 						   File.Delete(fileEntries[i]);
-						   Logger.LogEntry(1000, filename, cat, "Deleted LogFile["+ i +"]=<" + fileEntries[i] + ">  lastWrite=<" + lastWrite + ">");
+						   Logger.LogEntry(1000, filename, methodName, "Deleted LogFile["+ i +"]=<" + fileEntries[i] + ">  lastWrite=<" + lastWrite + ">");
 						}
 					} catch(Exception e) {
 						// A failed delete, such as one on a file still held open, is logged and
 						// does not stop the loop.
-						Logger.LogEntry(6000, filename, cat, "Error deleting old log file. File.Delete(" + fileEntries[i] + ") failed with " + e);
+						Logger.LogEntry(6000, filename, methodName, "Error deleting old log file. File.Delete(" + fileEntries[i] + ") failed with " + e);
 					}
        			} 
 				else
-					Logger.LogEntry(1000, filename, cat, "Saving LogFile["+ i +"]=<" + fileEntries[i] + ">  lastWrite=<" + lastWrite + ">");
+					Logger.LogEntry(1000, filename, methodName, "Saving LogFile["+ i +"]=<" + fileEntries[i] + ">  lastWrite=<" + lastWrite + ">");
 			}
 
-			Logger.LogEntry(3000, filename, cat, "Exit");
+			Logger.LogEntry(3000, filename, methodName, "Exit");
 		}
 	}
 }

@@ -333,11 +333,11 @@ namespace BradaLia
                 // agent with exit code 0 rather than skipping the point.
                 Environment.Exit(0);
             }
-            catch (Exception we)
+            catch (Exception e)
             {
                 // Any other exception is logged and the point is skipped, leaving its fields null,
                 // and polling continues with the next point.
-                Logger.LogEntry(6000, filename, "SiemensGetPoint", "Web Service call failed with " + we);
+                Logger.LogEntry(6000, filename, "SiemensGetPoint", "Web Service call failed with " + e);
                 return;
             }
 
