@@ -271,7 +271,7 @@ namespace BradaLia
                 Logger.LogEntry(1000, filename, "SiemensGetPoint", "returned from currentPoint.GetPointValue");
                 // A non-zero Result is an application-level failure. The call returned, so it is
                 // retried here, whereas transport failures go straight to the catch blocks.
-                if (resultValue.Result != 0)
+                if (resultValue.Result != DBCSA_ERROR.DBCSA_OK)
                 {
                     Logger.LogEntry(1000, filename, "SiemensGetPoint", "GetPointValue for <" + pointName + "> failed w/ result=<" + resultValue.Result +
                         "> message=<" + resultValue.Message + ">. Retrying");
@@ -283,7 +283,7 @@ namespace BradaLia
                         System.Threading.Thread.Sleep(Utils.GetSoapRetryInterval() * 1000);
                         Logger.LogEntry(1000, filename, "SiemensGetPoint", "calling myPoint.GetPointValue(" + Utils.GetCryptKeyHidden() + "," + pointName.ToString() + ")");
                         resultValue = myPoint.GetPointValue(cryptKey.ToString(), pointName.ToString());
-                        if (resultValue.Result == 0)
+                        if (resultValue.Result == DBCSA_ERROR.DBCSA_OK)
                             break;
                         Logger.LogEntry(1000, filename, "SiemensGetPoint", "GetPointValue failed w/ result=<" + resultValue.Result +
                             "> message=<" + resultValue.Message + ">. Retry <" + i + "> of <" + Utils.GetSoapRetries() + ">");
@@ -292,7 +292,7 @@ namespace BradaLia
 
                 // The fields are copied only on success, so callers can rely on value being null
                 // to mean that no reading is available.
-                if (resultValue.Result == 0)
+                if (resultValue.Result == DBCSA_ERROR.DBCSA_OK)
                 {
                     newPointValue.status = resultValue.StatusText;
                     newPointValue.units = resultValue.UnitsText;
